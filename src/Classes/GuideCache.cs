@@ -53,7 +53,8 @@ namespace belreren.Classes
             }
         }
 
+        /// <summary>An XMLTV time such as "20261213193000 +0000"; one it can't read is never on now.</summary>
         private static DateTimeOffset Time(XElement programme, string name) =>
-            DateTimeOffset.ParseExact((string)programme.Attribute(name), "yyyyMMddHHmmss zzz", CultureInfo.InvariantCulture);
+            DateTimeOffset.TryParseExact((string)programme.Attribute(name), "yyyyMMddHHmmss zzz", CultureInfo.InvariantCulture, DateTimeStyles.None, out var time) ? time : DateTimeOffset.MaxValue;
     }
 }

@@ -31,14 +31,21 @@ namespace belreren.Controls.Subtitles
             Results.ItemsSource = await Task.Run(() => XtreamApi.SearchSubtitles(text));
         }
 
-        /// <summary>Downloads the chosen subtitle, hands on its file and closes the panel.</summary>
+        /// <summary>Downloads the chosen subtitle, hands on its file and closes the panel; a failure shows in the search box.</summary>
         private async void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
             if (Results.SelectedItem is SubtitleResult subtitle)
             {
-                var path = await Task.Run(() => XtreamApi.DownloadSubtitle(subtitle));
-                DownloadFinished?.Invoke(this, new DownloadedSubEventArgs(path));
-                Cancel?.Invoke(this, e);
+                try
+                {
+                    var path = await Task.Run(() => XtreamApi.DownloadSubtitle(subtitle));
+                    DownloadFinished?.Invoke(this, new DownloadedSubEventArgs(path));
+                    Cancel?.Invoke(this, e);
+                }
+                catch (Exception ex)
+                {
+                    SubSearchText = ex.Message;
+                }
             }
         }
 
