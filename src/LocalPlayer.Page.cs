@@ -111,6 +111,7 @@ namespace belreren.Pages.VideoPlayer
         /// <summary>Plays the entry, marking it current in the playlist panel.</summary>
         private void PlayLocationFile(M3UEntry entry)
         {
+            // Current before it is selected, so the panel's SelectionChanged does not play it again.
             CurrentEntry = entry;
             ShowPlaylist(entry);
             PlayAsync(entry);

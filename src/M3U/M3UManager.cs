@@ -28,9 +28,9 @@ namespace belreren.M3U
         public static MacInfo GetServerMacInfo(string mac) => XtreamApi.GetAccount(mac);
 
         /// <summary>The index of the genre in the portal's VOD categories, -1 when absent.</summary>
-        public static int GetVodStreamCategoryId(string genreId) => XtreamApi.GetGenres("vod").results.FindIndex(genre => genre.id == genreId);
+        public static int GetVodStreamCategoryId(string genreId) => CategoryIndex("vod", genreId);
 
-        public static int GetSeriesCategoryId(string genreId) => XtreamApi.GetGenres("series").results.FindIndex(genre => genre.id == genreId);
+        public static int GetSeriesCategoryId(string genreId) => CategoryIndex("series", genreId);
 
         /// <summary>
         /// Reads the playlist at the location (file or http(s) URL); null when it can't be read, is
@@ -71,6 +71,8 @@ namespace belreren.M3U
 
             return playlist;
         }
+
+        private static int CategoryIndex(string type, string genreId) => XtreamApi.GetGenres(type).results.FindIndex(genre => genre.id == genreId);
 
         private static List<GenreResult> Genres(string type) =>
             XtreamApi.GetGenres(type).results.Select(genre => new GenreResult { id = genre.id, title = genre.name.Clean() }).ToList();

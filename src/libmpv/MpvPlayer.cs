@@ -59,7 +59,7 @@ namespace libmpv
         public long PositionSeconds
         {
             get => (long)Number("time-pos");
-            set => Set("time-pos", value.ToString(CultureInfo.InvariantCulture));
+            set => Set("time-pos", value);
         }
 
         /// <summary>"W:H" crops the picture to that ratio, "" removes the crop.</summary>
@@ -91,25 +91,25 @@ namespace libmpv
         public long Contrast
         {
             get => (long)Number("contrast");
-            set => Set("contrast", value.ToString(CultureInfo.InvariantCulture));
+            set => Set("contrast", value);
         }
 
         public long Brightness
         {
             get => (long)Number("brightness");
-            set => Set("brightness", value.ToString(CultureInfo.InvariantCulture));
+            set => Set("brightness", value);
         }
 
         public long Saturation
         {
             get => (long)Number("saturation");
-            set => Set("saturation", value.ToString(CultureInfo.InvariantCulture));
+            set => Set("saturation", value);
         }
 
         public long Hue
         {
             get => (long)Number("hue");
-            set => Set("hue", value.ToString(CultureInfo.InvariantCulture));
+            set => Set("hue", value);
         }
 
         /// <summary>Loads the URL and waits up to 2 s for mpv to take it.</summary>
@@ -194,6 +194,8 @@ namespace libmpv
 
         private double Number(string name) =>
             double.TryParse(Get(name), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : 0;
+
+        private int Set(string name, long value) => Set(name, value.ToString(CultureInfo.InvariantCulture));
 
         private int Set(string name, string value) => _handle == IntPtr.Zero ? -1 : mpv_set_property_string(_handle, name, value);
 

@@ -19,6 +19,7 @@ public static class StubServer
 {
     private static readonly ConcurrentDictionary<string, string> Accounts = new ConcurrentDictionary<string, string>();
     private static readonly string Folder = AppContext.BaseDirectory;
+    private static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "data.json")));
 
     /// <summary>Makes the portal know the MAC, with its billing link.</summary>
     public static void Register(string mac, string billingLink) => Accounts[mac] = billingLink;
@@ -57,7 +58,6 @@ public static class StubServer
 
     private static string Answer(string path, string mac, string type, string words, string id)
     {
-        var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "data.json")));
         switch (path)
         {
             case "/portal/account":
@@ -65,9 +65,9 @@ public static class StubServer
                     ? JsonSerializer.Serialize(new { UserInfo = new { auth = 1, mac, status = "Active", exp_date = "2027-12-31" }, BillingLink = billing })
                     : JsonSerializer.Serialize(new { UserInfo = new { auth = 0, mac } });
             case "/portal/genres":
-                return data[type ?? "live"]?.ToJsonString();
+                return Data[type ?? "live"]?.ToJsonString();
             case "/update/version":
-                return data["update"]?.ToJsonString();
+                return Data["update"]?.ToJsonString();
             case "/subs/search":
                 // A subtitle is found when its title holds every word of the search.
                 var terms = (words ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
